@@ -16,13 +16,13 @@ namespace Belnenix.RecycleBin
     public class RecycleBinControl : QuaviLor.Dashboard.Components.ComponentControl
     {
         // Create the image objects
-        Bitmap bmpFull = new Bitmap(Application.StartupPath + @"\Images\bin-full.png");
+        Bitmap bmpFull = new Bitmap(Application.StartupPath + @"/Images/bin-full.png");
         /// <summary>
         /// Both bitmaps are loaded from the Images folder next to the executable when the control
         /// is constructed. If either file is absent, the Bitmap constructor throws and the control
         /// cannot be created.
         /// </summary>
-        Bitmap bmpEmpty = new Bitmap(Application.StartupPath + @"\Images\bin-empty.png");
+        Bitmap bmpEmpty = new Bitmap(Application.StartupPath + @"/Images/bin-empty.png");
         // Create a local boolean
         bool isMinimized = false;
 
