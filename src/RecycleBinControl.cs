@@ -50,6 +50,36 @@ namespace Belnenix.RecycleBin
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
         public static extern int ShellExecute(int hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd);
 
+        /// <summary>
+        /// Structure for a file operation of the shell.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+        public struct SHFILEOPSTRUCT
+        {
+            /// <summary>Owner window of the shell's dialogs.</summary>
+            public IntPtr hwnd;
+            /// <summary>The operation, such as FO_DELETE.</summary>
+            public int wFunc;
+            /// <summary>The source paths, NUL-separated and ending in two NULs.</summary>
+            public IntPtr pFrom;
+            /// <summary>The destination, unused by FO_DELETE.</summary>
+            public string pTo;
+            /// <summary>Flags such as FOF_ALLOWUNDO.</summary>
+            public short fFlags;
+            /// <summary>Set by the shell when the user aborted.</summary>
+            public bool fAnyOperationsAborted;
+            /// <summary>Name mappings, unused here.</summary>
+            public IntPtr hNameMappings;
+            /// <summary>Title of the progress dialog, unused here.</summary>
+            public string lpszProgressTitle;
+        };
+        // FO_DELETE deletes the files; with FOF_ALLOWUNDO the shell moves them to the recycle bin.
+        const int FO_DELETE = 3;
+        const short FOF_ALLOWUNDO = 0x40;
+        // This function calls the function SHFileOperation from Shell32.dll. It is used for the files dropped on the control.
+        [DllImport("shell32.dll", CharSet = CharSet.Auto)]
+        public static extern int SHFileOperation(ref SHFILEOPSTRUCT lpFileOp);
+
         // Create the Local Structure for the RecycleBin.
         SHQUERYRBINFO SHRB = new SHQUERYRBINFO();
 
@@ -262,7 +292,6 @@ namespace Belnenix.RecycleBin
 
             // Enable Drag-and-Drop
             this.AllowDrop = true;
-            // Both handlers are empty, so dropping onto the panel has no effect.
             this.DragEnter += new DragEventHandler(RecycleBin_DragEnter);
             this.DragDrop += new DragEventHandler(RecycleBin_DragDrop);
         }
@@ -367,9 +396,23 @@ namespace Belnenix.RecycleBin
 
         private void RecycleBin_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
         {
+            // Only a drag that carries files is accepted; the files move to the Recycle Bin...
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+                e.Effect = DragDropEffects.Move;
+            else
+                e.Effect = DragDropEffects.None;
         }
         private void RecycleBin_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
         {
+            // The shell takes the paths NUL-separated, and the copy adds the second, final NUL. A
+            // string field would be cut at the first NUL by Mono's marshaller, so the copy is made
+            // here. The counts change on the next timer tick.
+            SHFILEOPSTRUCT fileOp = new SHFILEOPSTRUCT();
+            fileOp.wFunc = FO_DELETE;
+            fileOp.pFrom = Marshal.StringToCoTaskMemAuto(String.Join("\0", (string[])e.Data.GetData(DataFormats.FileDrop)) + "\0");
+            fileOp.fFlags = FOF_ALLOWUNDO;
+            SHFileOperation(ref fileOp);
+            Marshal.FreeCoTaskMem(fileOp.pFrom);
         }
     }
 }

@@ -8,6 +8,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/stat.h>
 
 #pragma pack(push, 1)
 typedef struct
@@ -17,6 +18,21 @@ typedef struct
     int64_t i64NumItems;
 } SHQUERYRBINFO;
 #pragma pack(pop)
+
+typedef struct
+{
+    void *hwnd;
+    uint32_t wFunc;
+    const char *pFrom;
+    const char *pTo;
+    uint16_t fFlags;
+    int32_t fAnyOperationsAborted;
+    void *hNameMappings;
+    const char *lpszProgressTitle;
+} SHFILEOPSTRUCT;
+
+#define FO_DELETE 3
+#define FOF_ALLOWUNDO 0x40
 
 /* Writes the path of the bin's folder sub ("files" or "info") into path. */
 static void bin_folder(char *path, size_t size, const char *sub)
@@ -83,4 +99,33 @@ int ShellExecute(int hwnd, const char *operation, const char *file, const char *
 {
     fprintf(stderr, "ShellExecute: %s %s %s\n", operation, file, parameters);
     return 42;
+}
+
+/* FO_DELETE with FOF_ALLOWUNDO: moves each path of pFrom (NUL-separated, ending in two NULs) into
+   files/, never over an item already there with the same name. Other operations are not done. */
+int SHFileOperation(SHFILEOPSTRUCT *operation)
+{
+    if (operation->wFunc != FO_DELETE || (operation->fFlags & FOF_ALLOWUNDO) == 0)
+        return 1;
+    char files[4096], target[4096];
+    bin_folder(files, sizeof files, "files");
+    for (char *slash = strchr(files + 1, '/'); slash != NULL; slash = strchr(slash + 1, '/'))
+    {
+        *slash = '\0';
+        mkdir(files, 0700);
+        *slash = '/';
+    }
+    mkdir(files, 0700);
+    int result = 0;
+    for (const char *path = operation->pFrom; *path != '\0'; path += strlen(path) + 1)
+    {
+        const char *name = strrchr(path, '/') != NULL ? strrchr(path, '/') + 1 : path;
+        struct stat st;
+        snprintf(target, sizeof target, "%s/%s", files, name);
+        for (int n = 2; lstat(target, &st) == 0; n++)
+            snprintf(target, sizeof target, "%s/%s.%d", files, name, n);
+        if (rename(path, target) != 0)
+            result = 1;
+    }
+    return result;
 }

@@ -109,6 +109,43 @@ namespace RecycleBin.Tests
             Assert.Equal("ShellExecute: Open explorer.exe /root,::{645FF040-5081-101B-9F08-00AA002F954E}\n", File.ReadAllText(log));
         }
 
+        /// <summary>
+        /// Raises the control's own drag event (OnDragEnter or OnDragDrop) with the given data.
+        /// </summary>
+        static DragEventArgs Drag(RecycleBinControl control, string raise, IDataObject data)
+        {
+            DragEventArgs e = new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+            typeof(Control).GetMethod(raise, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+            return e;
+        }
+
+        [Fact]
+        public void DroppedFilesGoToTheBinBesideItsItems()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(this.dataHome, "folder")).FullName;
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(this.files).FullName, "a.txt"), "old");
+            string[] paths = { Path.Combine(folder, "a.txt"), Path.Combine(folder, "b.txt") };
+            foreach (string path in paths)
+                File.WriteAllText(path, "new");
+            RecycleBinControl control = Program.CreateComponent();
+            DragEventArgs drag = Drag(control, "OnDragEnter", new DataObject(DataFormats.FileDrop, paths));
+            Assert.Equal(DragDropEffects.Move, drag.Effect);
+            Drag(control, "OnDragDrop", drag.Data);
+
+            Assert.Empty(Directory.GetFiles(folder));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(this.files, "a.txt")));
+            Click(control, "Minimize");
+            Tick(control);
+            Assert.Equal("3 Items, 9 Byte", control.ComponentTitle);
+        }
+
+        [Fact]
+        public void DragOfTextIsRefused()
+        {
+            RecycleBinControl control = Program.CreateComponent();
+            Assert.Equal(DragDropEffects.None, Drag(control, "OnDragEnter", new DataObject(DataFormats.Text, "text")).Effect);
+        }
+
         [Theory]
         [InlineData(0, 0L, "Empty")]
         [InlineData(1, 0L, "1 Item, 0 Bytes")]
