@@ -41,7 +41,7 @@ namespace RecycleBin.Tests
         [DllImport("libc")]
         static extern int dup2(int fd, int fd2);
 
-        internal static void Click(RecycleBinControl control, string text)
+        static void Click(RecycleBinControl control, string text)
         {
             control.ContextMenu.MenuItems.Cast<MenuItem>().First(item => item.Text == text).PerformClick();
         }
@@ -49,7 +49,7 @@ namespace RecycleBin.Tests
         /// <summary>
         /// Raises the Tick of the timer that InitializeControl started, once.
         /// </summary>
-        internal static void Tick(RecycleBinControl control)
+        static void Tick(RecycleBinControl control)
         {
             Timer timer = (Timer)typeof(RecycleBinControl).GetField("mainTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
             Assert.True(timer.Enabled);
