@@ -2,7 +2,6 @@
    with gcc into libshell32.so. The bin is this machine's freedesktop Trash, $XDG_DATA_HOME/Trash
    (by default ~/.local/share/Trash): its files/ folder holds the items. Explorer is not rebuilt. */
 #define _XOPEN_SOURCE 700
-#include <dirent.h>
 #include <ftw.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -44,10 +43,13 @@ static void bin_folder(char *path, size_t size, const char *sub)
         snprintf(path, size, "%s/.local/share/Trash/%s", getenv("HOME"), sub);
 }
 
-static int64_t total_size;
+static int64_t item_count, total_size;
 
-static int add_size(const char *path, const struct stat *st, int type, struct FTW *ftw)
+/* Counts each entry of files/ as an item, and adds up the bytes of every file beneath. */
+static int add_entry(const char *path, const struct stat *st, int type, struct FTW *ftw)
 {
+    if (ftw->level == 1)
+        item_count++;
     if (type == FTW_F)
         total_size += st->st_size;
     return 0;
@@ -59,18 +61,10 @@ int SHQueryRecycleBin(const char *root_path, SHQUERYRBINFO *info)
 {
     char files[4096];
     bin_folder(files, sizeof files, "files");
-    info->i64NumItems = 0;
-    DIR *dir = opendir(files);
-    if (dir != NULL)
-    {
-        struct dirent *entry;
-        while ((entry = readdir(dir)) != NULL)
-            if (strcmp(entry->d_name, ".") != 0 && strcmp(entry->d_name, "..") != 0)
-                info->i64NumItems++;
-        closedir(dir);
-    }
+    item_count = 0;
     total_size = 0;
-    nftw(files, add_size, 16, FTW_PHYS);
+    nftw(files, add_entry, 16, FTW_PHYS);
+    info->i64NumItems = item_count;
     info->i64Size = total_size;
     return 0;
 }
@@ -119,7 +113,8 @@ int SHFileOperation(SHFILEOPSTRUCT *operation)
     int result = 0;
     for (const char *path = operation->pFrom; *path != '\0'; path += strlen(path) + 1)
     {
-        const char *name = strrchr(path, '/') != NULL ? strrchr(path, '/') + 1 : path;
+        const char *slash = strrchr(path, '/');
+        const char *name = slash != NULL ? slash + 1 : path;
         struct stat st;
         snprintf(target, sizeof target, "%s/%s", files, name);
         for (int n = 2; lstat(target, &st) == 0; n++)
