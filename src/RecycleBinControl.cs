@@ -32,8 +32,9 @@ namespace Belnenix.RecycleBin
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public struct SHQUERYRBINFO
         {
-            /// <summary>Size of structure.</summary>
-            public int cbSize;
+            /// <summary>Size of structure. Pointer-sized, so that in a 64-bit process the totals
+            /// start at offset 8 as in the shell's layout there.</summary>
+            public IntPtr cbSize;
             /// <summary>Total size of all objects in the Recycle Bin, in bytes.</summary>
             public long i64Size;
             /// <summary>Total number of items in the Recycle Bin.</summary>
@@ -107,10 +108,11 @@ namespace Belnenix.RecycleBin
         public void GetRecycleBinInformation()
         {
             // Set the size of our structure and get the information...
-            SHRB.cbSize = Marshal.SizeOf((object)SHRB);
-            // With Pack = 1, cbSize is 20 (4 + 8 + 8). The shell checks it against the layout it
-            // expects, so it must be set before the call. The empty root path asks for the
-            // combined totals of every drive's bin.
+            SHRB.cbSize = (IntPtr)Marshal.SizeOf((object)SHRB);
+            // With Pack = 1, cbSize is 20 (4 + 8 + 8) in a 32-bit process and 24 (8 + 8 + 8) in a
+            // 64-bit one. The shell checks it against the layout it expects, so it must be set
+            // before the call. The empty root path asks for the combined totals of every drive's
+            // bin.
             SHQueryRecycleBin("", ref SHRB);
 
             // Put the items into our local variables...

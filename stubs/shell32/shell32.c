@@ -9,14 +9,16 @@
 #include <string.h>
 #include <sys/stat.h>
 
-#pragma pack(push, 1)
+/* The shell's layout: packed to 1 byte in a 32-bit process (20 bytes), natural in a 64-bit one,
+   where i64Size starts at 8 (24 bytes). gcc's natural layout gives the same on both. */
 typedef struct
 {
     int32_t cbSize;
     int64_t i64Size;
     int64_t i64NumItems;
 } SHQUERYRBINFO;
-#pragma pack(pop)
+
+#define E_INVALIDARG ((int)0x80070057)
 
 typedef struct
 {
@@ -56,9 +58,11 @@ static int add_entry(const char *path, const struct stat *st, int type, struct F
 }
 
 /* Counts the entries of files/ and the bytes of all files beneath them. The empty root path asks
-   for all drives, which here is the one bin. */
+   for all drives, which here is the one bin. A cbSize other than the layout's size is refused. */
 int SHQueryRecycleBin(const char *root_path, SHQUERYRBINFO *info)
 {
+    if (info->cbSize != sizeof(SHQUERYRBINFO))
+        return E_INVALIDARG;
     char files[4096];
     bin_folder(files, sizeof files, "files");
     item_count = 0;
