@@ -242,9 +242,10 @@ namespace Belnenix.RecycleBin
         {
             // This updates every 30 seconds with the latest Recycle Bin information...
             this.GetRecycleBinInformation();
-            // Only the title is refreshed here. Nothing invalidates the control, so the picture
-            // and text drawn in OnPaint change only on the next repaint.
+            // The title is refreshed, and the control is invalidated so that OnPaint draws the
+            // picture and text of the new totals.
             this.UpdateTitle();
+            this.Invalidate();
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace QuaviLor.Dashboard.Components
         protected ContextMenu thisComponentMenu;
 
         /// <summary>
-        /// The text drawn in the title bar. Setting it repaints the control.
+        /// The text drawn in the title bar. Setting it repaints the title bar.
         /// </summary>
         public string ComponentTitle
         {
@@ -32,7 +32,7 @@ namespace QuaviLor.Dashboard.Components
             set
             {
                 this.componentTitle = value;
-                this.Invalidate();
+                this.Invalidate(new Rectangle(0, 0, this.Width, TitleBarHeight));
             }
         }
 

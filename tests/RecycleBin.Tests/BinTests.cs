@@ -82,7 +82,11 @@ namespace RecycleBin.Tests
             RecycleBinControl control = Program.CreateComponent();
             Assert.True(ShowsPicture(control, "bin-empty.png"));
 
+            control.CreateControl();
+            Rectangle repainted = Rectangle.Empty;
+            control.Invalidated += (sender, e) => repainted = Rectangle.Union(repainted, e.InvalidRect);
             Tick(control);
+            Assert.True(repainted.Contains(21, 41));
             Assert.True(ShowsPicture(control, "bin-full.png"));
             Click(control, "Minimize");
             Assert.Equal("3 Items, 1.5 kB", control.ComponentTitle);
