@@ -150,12 +150,12 @@ namespace Belnenix.RecycleBin
                     if (nItems > 1)
                     {
                         // Check to see how many Bytes it is, what format we need...
-                        // If it is a size of 0 ...
+                        // If it is a size other than 1 ...
                         if (nSize < 1024)
                         {
                             // The thresholds are powers of 1024: below 1024 bytes, below 1024²,
                             // below 1024³, and everything above counts as GB.
-                            if (nSize == 0)
+                            if (nSize != 1)
                                 this.ComponentTitle = String.Format("{0} Items, {1} Bytes", nItems, nSize);
                             else
                                 this.ComponentTitle = String.Format("{0} Items, {1} Byte", nItems, nSize);
@@ -191,12 +191,12 @@ namespace Belnenix.RecycleBin
                     else
                     {
                         // Check to see how many Bytes it is, what format we need...
-                        // If it is a size of 0 ...
+                        // If it is a size other than 1 ...
                         if (nSize < 1024)
                         {
                             // This is the one-item branch. It matches the plural branch above
                             // except for "Item".
-                            if (nSize == 0)
+                            if (nSize != 1)
                                 this.ComponentTitle = String.Format("{0} Item, {1} Bytes", nItems, nSize);
                             else
                                 this.ComponentTitle = String.Format("{0} Item, {1} Byte", nItems, nSize);
@@ -345,10 +345,10 @@ namespace Belnenix.RecycleBin
             
             // Grab the local structure into string format for easier use...
             // Check to see how many Bytes it is, what format we need...
-            // If it is a size of 0 ...
+            // If it is a size other than 1 ...
             if (nSize < 1024)
             {
-                if (nSize == 0)
+                if (nSize != 1)
                     szSize = String.Format("{0} Bytes", nSize);
                 else
                     szSize = String.Format("{0} Byte", nSize);

@@ -140,7 +140,7 @@ namespace RecycleBin.Tests
             Assert.Equal("old", File.ReadAllText(Path.Combine(this.files, "a.txt")));
             Click(control, "Minimize");
             Tick(control);
-            Assert.Equal("3 Items, 9 Byte", control.ComponentTitle);
+            Assert.Equal("3 Items, 9 Bytes", control.ComponentTitle);
         }
 
         [Fact]
@@ -153,7 +153,7 @@ namespace RecycleBin.Tests
         [Theory]
         [InlineData(0, 0L, "Empty")]
         [InlineData(1, 0L, "1 Item, 0 Bytes")]
-        [InlineData(2, 100L, "2 Items, 200 Byte")]
+        [InlineData(2, 100L, "2 Items, 200 Bytes")]
         [InlineData(1, 1536L, "1 Item, 1.5 kB")]
         [InlineData(2, 2500000L, "2 Items, 4.77 MB")]
         [InlineData(1, 5368709120L, "1 Item, 5 GB")]
