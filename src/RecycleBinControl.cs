@@ -388,10 +388,13 @@ namespace Belnenix.RecycleBin
                 else
                     e.Graphics.DrawImage(bmpFull, 5, 25);
                 // Draw the item count and the amount of space taken up by the items...
-                e.Graphics.DrawString(nItems.ToString() + " Items", this.Font, new SolidBrush(ComponentTextColor), 40, 25);
-                // The size line is drawn one font height below the item count, so both lines start
-                // at x = 40 beside the 5,25 image.
-                e.Graphics.DrawString(szSize, this.Font, new SolidBrush(ComponentTextColor), 40, 25 + this.Font.Height);
+                using (SolidBrush textBrush = new SolidBrush(ComponentTextColor))
+                {
+                    e.Graphics.DrawString(nItems.ToString() + " Items", this.Font, textBrush, 40, 25);
+                    // The size line is drawn one font height below the item count, so both lines start
+                    // at x = 40 beside the 5,25 image.
+                    e.Graphics.DrawString(szSize, this.Font, textBrush, 40, 25 + this.Font.Height);
+                }
             }
         }
 
