@@ -300,6 +300,20 @@ namespace Belnenix.RecycleBin
         }
 
         /// <summary>
+        /// Stops the refresh timer and releases both bitmaps when the control is disposed.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.mainTimer.Dispose();
+                this.bmpFull.Dispose();
+                this.bmpEmpty.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
         /// Component Maximized is called when the control moves into the full size panel ( Maximum ).
         /// </summary>
         public override void ComponentMaximized()
