@@ -108,7 +108,7 @@ namespace Belnenix.RecycleBin
         public void GetRecycleBinInformation()
         {
             // Set the size of our structure and get the information...
-            SHRB.cbSize = (IntPtr)Marshal.SizeOf((object)SHRB);
+            SHRB.cbSize = (IntPtr)Marshal.SizeOf(SHRB);
             // With Pack = 1, cbSize is 20 (4 + 8 + 8) in a 32-bit process and 24 (8 + 8 + 8) in a
             // 64-bit one. The shell checks it against the layout it expects, so it must be set
             // before the call. The empty root path asks for the combined totals of every drive's
